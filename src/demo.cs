@@ -78,6 +78,7 @@ namespace LocalAsynch
       // Waiting here gives no return value. It is there so the callback demo that follows does not
       // interleave with this call's output.
       ar.AsyncWaitHandle.WaitOne();  // wait for operation to complete
+      scd.EndInvoke(ar);             // end the call, releasing its result
       Console.Write("\n\n");
 
       Console.Write("\n  Asynchronous Call with Callback:");
