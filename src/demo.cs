@@ -5,7 +5,7 @@ namespace LocalAsynch
 {
   class demo
   {
-    private delegate ManualResetEvent SlowCallDel(int secs);
+    private delegate ManualResetEvent SlowCallDel(int millisecs);
 
     //----< make manual reset event available to whole class >---------------
 
